@@ -159,6 +159,7 @@ namespace Torvoza.Wms
         /// <param name="e"></param>
         private void ToolbarExit_Click(object sender, ItemClickEventArgs e)
         {
+            Close();
         }
 
         /// <summary>
