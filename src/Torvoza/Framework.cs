@@ -107,7 +107,7 @@ namespace Torvoza.Controls
         private void AddBlankRow()
         {
             DataTable table = (DataTable)GridControl.DataSource;
-            if (AllowAddRow && OptionsBehavior.Editable && table.Select().All(row => row.ItemArray.Any(value => value.ToString() != ""))) table.Rows.Add();
+            if (AllowAddRow && OptionsBehavior.Editable && table.Select().All(row => row.ItemArray.Any(value => ConvertService.ConvertToString(value) != ""))) table.Rows.Add();
         }
     }
 }
