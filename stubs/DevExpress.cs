@@ -68,7 +68,7 @@ namespace DevExpress.XtraEditors.Controls
         public string ErrorText { get; set; }
     }
 
-    public enum ExceptionMode { DisplayError, NoAction }
+    public enum ExceptionMode { NoAction }
 }
 
 namespace DevExpress.XtraGrid
