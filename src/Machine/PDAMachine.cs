@@ -63,7 +63,7 @@ namespace Torvoza.Wms
 
             _BarManager.InitToolbar(
                 new ToolbarItems[] { ToolbarItems.Edit, ToolbarItems.Save, ToolbarItems.Undo, ToolbarItems.Exit },
-                new ToolbarItems[] { ToolbarItems.Save, ToolbarItems.Exit }); ;
+                new ToolbarItems[] { ToolbarItems.Save, ToolbarItems.Exit });
 
             //注册工具栏事件
             _BarManager.GetBarItem(ToolbarItems.Save).ItemClick += new ItemClickEventHandler(ToolbarSave_Click);
