@@ -70,7 +70,7 @@ namespace Torvoza.Wms
             _BarManager.GetBarItem(ToolbarItems.Undo).ItemClick += new ItemClickEventHandler(ToolbarCancel_Click);
             _BarManager.GetBarItem(ToolbarItems.Exit).ItemClick += new ItemClickEventHandler(ToolbarExit_Click);
 
-            _BarManager.GetBarItem(ToolbarItems.Edit).ItemClick += new ItemClickEventHandler(ToolbarNew_Click);
+            _BarManager.GetBarItem(ToolbarItems.Edit).ItemClick += new ItemClickEventHandler(ToolbarEdit_Click);
             _BarManager.GetBarItem(ToolbarItems.Edit).Caption = LanguageManager.GetLanguage("", "", "编辑(&E)");
             _BarManager.GetBarItem(ToolbarItems.Edit).Glyph = imageList1.Images["Modify"];
         }
@@ -167,7 +167,7 @@ namespace Torvoza.Wms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ToolbarNew_Click(object sender, ItemClickEventArgs e)
+        private void ToolbarEdit_Click(object sender, ItemClickEventArgs e)
         {
             SetControlStatus(EditStatus.Edit);
         }
