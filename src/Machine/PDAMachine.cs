@@ -113,14 +113,14 @@ namespace Torvoza.Wms
                     }
 
                     //根据不同的情况，选择删除该数据还是不保存改数据，或者是给出错误提示。
-                    string sKeyValue1 = ConvertService.ConvertToString(dataRow["MachineID"]);
-                    string sKeyValue2 = ConvertService.ConvertToString(dataRow["Name"]);
+                    string sMachineID = ConvertService.ConvertToString(dataRow["MachineID"]);
+                    string sName = ConvertService.ConvertToString(dataRow["Name"]);
 
-                    if (string.IsNullOrEmpty(sKeyValue1))
+                    if (string.IsNullOrEmpty(sMachineID))
                     {
                         dataRow.Delete();
                     }
-                    if (!string.IsNullOrEmpty(sKeyValue1) && string.IsNullOrEmpty(sKeyValue2))
+                    if (!string.IsNullOrEmpty(sMachineID) && string.IsNullOrEmpty(sName))
                     {
                         BusinessCommon.ShowMessage(LanguageManager.GetLanguage("", "", "请输入名称！"), "");
                         return;
